@@ -184,7 +184,7 @@ namespace Evritra.SimpleTap.AddonInfo
                 // find the value of HKCU\Software\Evritra\SimpleTap\Settings\Themes\CurrentTheme
                 if (RegistryFuncs.getRegistryString(Registry.CurrentUser,
                     "Software\\Evritra\\SimpleTap\\Settings\\Themes",
-                    "CurrentTheme", out strCurrentTheme))
+                    "CurrentTheme", ref strCurrentTheme))
                 {
                     // The registry value must have the form Company\Name. For example, company
                     // Acme and name Blue match "acme\blue", because the comparison ignores case.
