@@ -903,8 +903,8 @@ namespace Evritra.SimpleTap.AddonInfo
                     // is logged as a warning.
                     if (!String.IsNullOrEmpty(this.BackgroundColor) == true)
                     {
-                        CLog.writeWarning("setTileBackgroundColor","Tile: " + (this.TileName ?? "")
-                    + ". Invalid color: " + this.BackgroundColor + ". Defaulting to no tile background");
+                        CLog.writeWarning("Tile: " + (this.TileName ?? "")
+                    + ". Invalid color: " + this.BackgroundColor + ". Defaulting to no tile background", "setTileBackgroundColor");
                     }
                 }
             }
