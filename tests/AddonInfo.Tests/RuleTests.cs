@@ -48,7 +48,7 @@ namespace Evritra.SimpleTap.AddonInfo.Tests
         }
 
         [Fact]
-        public void TileTypeAndLocation_MatchNamesInAnyCaseAndLogTheRest()
+        public void TileTypeLocationAndColour_MatchNamesInAnyCaseAndLogTheRest()
         {
             using (LogCapture log = new LogCapture())
             {
@@ -58,10 +58,13 @@ namespace Evritra.SimpleTap.AddonInfo.Tests
                 Assert.Equal(TileType.Unknown, TileLoader.getTileType("Bogus"));
                 Assert.Contains("Error: getTileType: Unknown tile type", log.ToString());
 
-                TileInfo tile = new TileInfo();
+                TileInfo tile = new TileInfo { TileName = "Odd" };
                 Assert.Equal(TileLocation.Top, tile.convertLocation("top"));
                 Assert.Equal(TileLocation.Center, tile.convertLocation("Nowhere"));
                 Assert.Contains("Exception: convertLocation: Invalid argument: Nowhere", log.ToString());
+
+                tile.BackgroundColor = "Mauve";
+                Assert.Contains("Warning: setTileBackgroundColor: Tile: Odd. Invalid color: Mauve.", log.ToString());
             }
         }
 
