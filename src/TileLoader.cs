@@ -234,28 +234,28 @@ namespace Evritra.SimpleTap.AddonInfo
                 if ((!string.IsNullOrEmpty(altImagePath)) &&
                     (File.Exists(altImagePath)))
                 {
-                    //Load up the image
-                    Bitmap altBitmap = (Bitmap)Bitmap.FromFile(altImagePath);
-
-                    // Each side is clamped on its own, so the aspect ratio is not kept. For
-                    // example, 30×200 becomes 50×100 and 80×80 stays 80×80.
-                    int newWidth = getValidBitmapWidth(altBitmap.Width);
-                    int newHeight = getValidBitmapHeight(altBitmap.Height);
-
-                    Bitmap newBitmap = new Bitmap(newWidth, newHeight);
-                    Graphics g = Graphics.FromImage(newBitmap);
-
-                    if (null != g)
+                    //Load up the image; it is disposed after drawing, so the returned bitmap
+                    //does not depend on the file.
+                    using (Bitmap altBitmap = (Bitmap)Bitmap.FromFile(altImagePath))
                     {
-                        g.DrawImage(altBitmap, 0, 0, newWidth, newHeight);
-                        rtnBitmap = newBitmap;
-                        // The source bitmap is disposed only after drawing, so the returned bitmap
-                        // does not depend on the file.
-                        altBitmap.Dispose();
-                    }
-                    else
-                    {
-                        CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                        // Each side is clamped on its own, so the aspect ratio is not kept. For
+                        // example, 30×200 becomes 50×100 and 80×80 stays 80×80.
+                        int newWidth = getValidBitmapWidth(altBitmap.Width);
+                        int newHeight = getValidBitmapHeight(altBitmap.Height);
+
+                        Bitmap newBitmap = new Bitmap(newWidth, newHeight);
+                        using (Graphics g = Graphics.FromImage(newBitmap))
+                        {
+                            if (null != g)
+                            {
+                                g.DrawImage(altBitmap, 0, 0, newWidth, newHeight);
+                                rtnBitmap = newBitmap;
+                            }
+                            else
+                            {
+                                CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                            }
+                        }
                     }
                 }
                 else
@@ -499,24 +499,26 @@ namespace Evritra.SimpleTap.AddonInfo
                             // extraction, because keywords have no file to take an icon from.
                             if (bRtn && !bValid)
                             {
-                                Icon Ico            = Icon.ExtractAssociatedIcon(TileInfo.Assembly);
-                                Bitmap imgGlyph     = Ico.ToBitmap();
                                 // The icon is stretched to a fixed 50×50 tile glyph, whatever its
                                 // original size.
                                 Bitmap imgBack      = new Bitmap(50, 50);
-                                Graphics g          = Graphics.FromImage(imgBack);
-                                if (null != g)
+                                using (Icon Ico = Icon.ExtractAssociatedIcon(TileInfo.Assembly))
+                                using (Bitmap imgGlyph = Ico.ToBitmap())
+                                using (Graphics g = Graphics.FromImage(imgBack))
                                 {
-                                    g.DrawImage(imgGlyph, 
-                                        0, 
-                                        0, 
-                                        50,
-                                        50);
-                                    TileInfo.Image = imgBack;
-                                }
-                                else
-                                {
-                                    CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                                    if (null != g)
+                                    {
+                                        g.DrawImage(imgGlyph, 
+                                            0, 
+                                            0, 
+                                            50,
+                                            50);
+                                        TileInfo.Image = imgBack;
+                                    }
+                                    else
+                                    {
+                                        CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                                    }
                                 }
                             }
                         }
@@ -641,17 +643,19 @@ namespace Evritra.SimpleTap.AddonInfo
                         {
                             if (getValidFilePath(strXMLFileName, strToggleImagePath, ref strToggleImagePath))
                             {
-                                Bitmap bitmap = (Bitmap)Bitmap.FromFile(strToggleImagePath);
                                 Bitmap b = new Bitmap(100, 100);
-                                Graphics g = Graphics.FromImage(b);
-                                if (null != g)
+                                using (Bitmap bitmap = (Bitmap)Bitmap.FromFile(strToggleImagePath))
+                                using (Graphics g = Graphics.FromImage(b))
                                 {
-                                    g.DrawImage(bitmap, 0, 0, 100, 100);
-                                    rtnImage = b;
-                                }
-                                else
-                                {
-                                    CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                                    if (null != g)
+                                    {
+                                        g.DrawImage(bitmap, 0, 0, 100, 100);
+                                        rtnImage = b;
+                                    }
+                                    else
+                                    {
+                                        CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                                    }
                                 }
                             }
                             else if (string.Compare(strToggleImagePath, VOLUME_MUTE_OFF, StringComparison.OrdinalIgnoreCase) == 0)
@@ -716,17 +720,19 @@ namespace Evritra.SimpleTap.AddonInfo
                     String strRtn = "";
                     if (getValidFilePath(strXMLFileName, strToggleImagePath, ref strRtn))
                     {
-                        Bitmap bitmap = (Bitmap)Bitmap.FromFile(strRtn);
                         Bitmap b = new Bitmap(100, 100);
-                        Graphics g = Graphics.FromImage(b);
-                        if (null != g)
+                        using (Bitmap bitmap = (Bitmap)Bitmap.FromFile(strRtn))
+                        using (Graphics g = Graphics.FromImage(b))
                         {
-                            g.DrawImage(bitmap, 0, 0, 100, 100);
-                            rtnImage = b;
-                        }
-                        else
-                        {
-                            CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                            if (null != g)
+                            {
+                                g.DrawImage(bitmap, 0, 0, 100, 100);
+                                rtnImage = b;
+                            }
+                            else
+                            {
+                                CLog.writeError("graphics object is null", TilesLogInfo.methodName());
+                            }
                         }
                     }
                 }

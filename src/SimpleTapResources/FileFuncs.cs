@@ -140,7 +140,10 @@ namespace Evritra.SimpleTapResources
             {
                 if (File.Exists(file))
                 {
-                    image = Icon.ExtractAssociatedIcon(file).ToBitmap();
+                    using (Icon icon = Icon.ExtractAssociatedIcon(file))
+                    {
+                        image = icon.ToBitmap();
+                    }
                 }
                 else
                 {
