@@ -433,13 +433,12 @@ namespace Evritra.SimpleTap.AddonInfo
                 {
                     XmlSerializer serialize_1_3 = new XmlSerializer(typeof(XmlPackage1_3));
 
-                    // Overwrites the target file and writes UTF-8; the writer is not closed if
+                    // Overwrites the target file and writes UTF-8; the writer is closed even if
                     // serialization throws.
-                    TextWriter fileStream = new StreamWriter(strXmlPath, false, Encoding.UTF8);
-
-                    serialize_1_3.Serialize(fileStream, xmlPackage);
-
-                    fileStream.Close();
+                    using (TextWriter fileStream = new StreamWriter(strXmlPath, false, Encoding.UTF8))
+                    {
+                        serialize_1_3.Serialize(fileStream, xmlPackage);
+                    }
                 }
                 else
                 {
@@ -495,34 +494,19 @@ namespace Evritra.SimpleTap.AddonInfo
                     {
                         XmlSerializer serialize_1_3 = new XmlSerializer(typeof(XmlPackage1_3));
 
-                        StreamReader streamReader = new StreamReader(strXML);
-
-                        XmlTextReader xmlreader = new XmlTextReader(streamReader);
-                        // Whitespace is skipped and external resources are not resolved while
-                        // reading the package file.
-                        xmlreader.WhitespaceHandling = WhitespaceHandling.None;
-                        xmlreader.XmlResolver = null;
-
-                        // The 1.3 format is tried first; the same reader is then probed for 1.2
-                        // only if 1.3 did not match.
-                        if (serialize_1_3.CanDeserialize(xmlreader))
+                        using (StreamReader streamReader = new StreamReader(strXML))
+                        using (XmlTextReader xmlreader = new XmlTextReader(streamReader))
                         {
-                            XmlPackage1_3 xmlItem = serialize_1_3.Deserialize(xmlreader) as XmlPackage1_3;
+                            // Whitespace is skipped and external resources are not resolved while
+                            // reading the package file.
+                            xmlreader.WhitespaceHandling = WhitespaceHandling.None;
+                            xmlreader.XmlResolver = null;
 
-                            if (null != xmlItem)
-                            {
-                                fSuccess = true;
-
-                                ParseXMLInfo(xmlItem, desiredPackageType);
-                            }
-                        }
-
-                        if (!fSuccess)
-                        {
-                            serialize_1_3 = new XmlSerializer(typeof(XmlTile1_2));
+                            // The 1.3 format is tried first; the same reader is then probed for 1.2
+                            // only if 1.3 did not match.
                             if (serialize_1_3.CanDeserialize(xmlreader))
                             {
-                                XmlTile1_2 xmlItem = serialize_1_3.Deserialize(xmlreader) as XmlTile1_2;
+                                XmlPackage1_3 xmlItem = serialize_1_3.Deserialize(xmlreader) as XmlPackage1_3;
 
                                 if (null != xmlItem)
                                 {
@@ -534,15 +518,27 @@ namespace Evritra.SimpleTap.AddonInfo
 
                             if (!fSuccess)
                             {
-                                string strMsg = "Could not load xml file: " + strXML;
+                                serialize_1_3 = new XmlSerializer(typeof(XmlTile1_2));
+                                if (serialize_1_3.CanDeserialize(xmlreader))
+                                {
+                                    XmlTile1_2 xmlItem = serialize_1_3.Deserialize(xmlreader) as XmlTile1_2;
 
-                                CLog.writeWarning(strMsg, TilesLogInfo.methodName(), 0, null, new StackTrace(new StackFrame()));
+                                    if (null != xmlItem)
+                                    {
+                                        fSuccess = true;
+
+                                        ParseXMLInfo(xmlItem, desiredPackageType);
+                                    }
+                                }
+
+                                if (!fSuccess)
+                                {
+                                    string strMsg = "Could not load xml file: " + strXML;
+
+                                    CLog.writeWarning(strMsg, TilesLogInfo.methodName(), 0, null, new StackTrace(new StackFrame()));
+                                }
                             }
                         }
-
-                        xmlreader.Close();
-
-                        streamReader.Close();
                     }
                 }
             }
