@@ -291,6 +291,31 @@ namespace Evritra.SimpleTap.AddonInfo
                     {
                         XmlPackage1_3 xmlItem1_3 = ParseToXmlPackage(tileInfo);
 
+                        // The toggle image's path, the texts of every language and the cultures
+                        // are kept only in the file, so they are carried over from the tile there.
+                        XmlTile1_3 storedTile = null;
+                        using (XmlReader xmlreader = XmlReader.Create(tileInfo.XmlFileName))
+                        {
+                            XmlSerializer serialize_1_3 = new XmlSerializer(typeof(XmlPackage1_3));
+                            XmlSerializer serialize_1_2 = new XmlSerializer(typeof(XmlTile1_2));
+                            if (serialize_1_3.CanDeserialize(xmlreader))
+                            {
+                                XmlTile1_3[] storedTiles = ((XmlPackage1_3)serialize_1_3.Deserialize(xmlreader)).xmltile;
+                                storedTile = storedTiles?.FirstOrDefault(t => t.Name == tileInfo.TileName);
+                            }
+                            else if (serialize_1_2.CanDeserialize(xmlreader))
+                            {
+                                storedTile = new XmlTile1_3 { ToggleImage = ((XmlTile1_2)serialize_1_2.Deserialize(xmlreader)).toggleimage };
+                            }
+                        }
+
+                        if (null != storedTile)
+                        {
+                            xmlItem1_3.xmltile[0].ToggleImage = storedTile.ToggleImage;
+                            xmlItem1_3.xmltile[0].LocalInfo = storedTile.LocalInfo;
+                            xmlItem1_3.xmltile[0].Cultures = storedTile.Cultures;
+                        }
+
                         WriteToXML(xmlItem1_3, tileInfo.XmlFileName, tileInfo);
                     }
                     else
@@ -359,6 +384,11 @@ namespace Evritra.SimpleTap.AddonInfo
                     if (!string.IsNullOrEmpty(tilePackage.BackgroundColor))
                     {
                         xmlPackage.xmltile[0].BackColor = tilePackage.BackgroundColor;
+                    }
+
+                    if (!string.IsNullOrEmpty(tilePackage.ToggleBackgroundColor))
+                    {
+                        xmlPackage.xmltile[0].ToggleBackColor = tilePackage.ToggleBackgroundColor;
                     }
 
                     if (!string.IsNullOrEmpty(tilePackage.AltImage))

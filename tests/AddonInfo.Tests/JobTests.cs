@@ -115,6 +115,16 @@ namespace Evritra.SimpleTap.AddonInfo.Tests
             Assert.Equal(url, loaded.Parameters);
             Assert.Equal("www.example.com", loaded.TileLabel);
 
+            AddonFixture.Write(Path.Combine(Fixture.UserXml, "toggle.xml"), AddonFixture.Package("Toggle", AddonFixture.Tile("Toggle", "Toggle", "screenlock",
+                "<ToggleImage>screenlockoff</ToggleImage><ToggleBackColor>pink</ToggleBackColor><LocalInfo Lang=\"FR\"><Title>fr</Title></LocalInfo><LocalInfo><Title>plain</Title></LocalInfo><Cultures>fr</Cultures>")));
+            SimpleTapXmlPackage.UpdateAndSaveXmlInfo(LoadTiles().Single(t => t.TileName == "Toggle"));
+            TileInfo toggle = LoadTiles().Single(t => t.TileName == "Toggle");
+            Assert.NotNull(toggle.ToggleImage);
+            Assert.Equal("pink", toggle.ToggleBackgroundColor);
+            Assert.Equal("plain", toggle.Title);
+            Assert.False(toggle.IsApplicableToCulture);
+            Assert.Contains("<Title>fr</Title>", File.ReadAllText(toggle.XmlFileName));
+
             TileInfo missing = new TileInfo { XmlFileName = Path.Combine(Fixture.UserXml, "missing.xml") };
             SimpleTapXmlPackage.UpdateAndSaveXmlInfo(missing);
             Assert.False(File.Exists(missing.XmlFileName));
