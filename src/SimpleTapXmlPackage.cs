@@ -365,7 +365,9 @@ namespace Evritra.SimpleTap.AddonInfo
 
                     if (tilePackage.LogoImage != null)
                     {
-                        xmlPackage.Author.Logo = tilePackage.LogoImage.ToString();
+                        tilePackage.LogoImage.Save(tilePackage.XmlFileName + ".logo.bmp");
+
+                        xmlPackage.Author.Logo = tilePackage.XmlFileName + ".logo.bmp";
                     }
 
                     xmlPackage.xmltile[0].Name = tilePackage.TileName;
