@@ -601,8 +601,7 @@ namespace Evritra.SimpleTap.AddonInfo
             string title = null;
             string desc = null;
             string[] keywords = null;
-            // One table is shared by the package and by every tile and theme parsed below, so they
-            // all hold the same entries.
+            // GetLocalInfo gives each package, tile and theme that has LocalInfo its own table.
             StringDictionary stringTable = new StringDictionary();
             string tip = null;
 
@@ -1082,11 +1081,11 @@ namespace Evritra.SimpleTap.AddonInfo
         {
             try
             {
-                // The tip and string table keep their previous values, so texts from an earlier
-                // call can carry over when no entry sets them.
                 title = null;
                 desc = null;
                 keywords = null;
+                tip = null;
+                stringTable = new StringDictionary();
 
                 if (null != localInfo)
                 {
