@@ -490,8 +490,7 @@ namespace Evritra.SimpleTap.AddonInfo
 
             try
             {
-                // Version is only set by a successful 1.3 parse, so a 1.2 file never counts as
-                // valid here.
+                // Version is only set by a successful 1.3 or 1.2 parse.
                 if (null != Version)
                 {
                     returnvalue = true;
@@ -837,6 +836,8 @@ namespace Evritra.SimpleTap.AddonInfo
 
                         PackageType = AddonInfo.PackageType.Tile12;
                         ReqdVersion = new Version(xmlTile1_2.ReqdVersion);
+                        // The 1.2 format's only version, so that a loaded 1.2 file counts as valid.
+                        Version = ReqdVersion;
 
                         bool isVersionOk = isVersionOkay(ReqdVersion);
 

@@ -91,7 +91,7 @@ namespace Evritra.SimpleTap.AddonInfo.Tests
             SimpleTapXmlPackage package12 = new SimpleTapXmlPackage(old);
             Assert.Equal(PackageType.Tile12, package12.PackageType);
             Assert.Equal(TileType.Toggle, package12.Tiles.Single().Type);
-            Assert.False(package12.isValid());
+            Assert.True(package12.isValid());
         }
 
         [Fact]
