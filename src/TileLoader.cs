@@ -716,9 +716,9 @@ namespace Evritra.SimpleTap.AddonInfo
             {
                 if (!string.IsNullOrEmpty(strImage))
                 {
-                    string strToggleImagePath = FileFuncs.safeExpandEnvironmentVariables(strImage);
+                    string strLogoImagePath = FileFuncs.safeExpandEnvironmentVariables(strImage);
                     String strRtn = "";
-                    if (getValidFilePath(strXMLFileName, strToggleImagePath, ref strRtn))
+                    if (getValidFilePath(strXMLFileName, strLogoImagePath, ref strRtn))
                     {
                         Bitmap b = new Bitmap(100, 100);
                         using (Bitmap bitmap = (Bitmap)Bitmap.FromFile(strRtn))
