@@ -549,10 +549,10 @@ namespace Evritra.SimpleTap.AddonInfo
 
                             if (!fSuccess)
                             {
-                                serialize_1_3 = new XmlSerializer(typeof(XmlTile1_2));
-                                if (serialize_1_3.CanDeserialize(xmlreader))
+                                XmlSerializer serialize_1_2 = new XmlSerializer(typeof(XmlTile1_2));
+                                if (serialize_1_2.CanDeserialize(xmlreader))
                                 {
-                                    XmlTile1_2 xmlItem = serialize_1_3.Deserialize(xmlreader) as XmlTile1_2;
+                                    XmlTile1_2 xmlItem = serialize_1_2.Deserialize(xmlreader) as XmlTile1_2;
 
                                     if (null != xmlItem)
                                     {
