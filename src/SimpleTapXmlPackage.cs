@@ -908,7 +908,7 @@ namespace Evritra.SimpleTap.AddonInfo
 
                     bool hasPositiveMatch = false;
                     bool hasNegativeMatch = false;
-                    bool hasMarketingMatch = false;
+                    bool hasWildcardMatch = false;
 
                     // Once a list is given, the entry is excluded unless a positive entry or "*"
                     // matches and no NOT entry matches.
@@ -920,7 +920,7 @@ namespace Evritra.SimpleTap.AddonInfo
 
                         if (String.Equals(processedCultureToCheck, "*", StringComparison.OrdinalIgnoreCase))
                         {
-                            hasMarketingMatch = true;
+                            hasWildcardMatch = true;
                             continue;
                         }
 
@@ -958,7 +958,7 @@ namespace Evritra.SimpleTap.AddonInfo
 
                     // With "*" present, NOT entries are the only thing that can exclude the
                     // current culture.
-                    if (hasMarketingMatch)
+                    if (hasWildcardMatch)
                     {
                         if (!hasNegativeMatch)
                             isCultureApplicable = true;

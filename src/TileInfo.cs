@@ -1044,10 +1044,10 @@ namespace Evritra.SimpleTap.AddonInfo
                     // Matching ignores case, and numeric strings are also accepted by Enum.Parse,
                     // even values outside the enum. A name that is not in the enum throws
                     // ArgumentException, which is logged, and the result falls back to Center.
-                    object ee = System.Enum.Parse(typeof(TileLocation), strLocation, true);
-                    if (ee != null)
+                    object parsedLocation = System.Enum.Parse(typeof(TileLocation), strLocation, true);
+                    if (parsedLocation != null)
                     {
-                        loc = (TileLocation)ee;
+                        loc = (TileLocation)parsedLocation;
                     }
                     else
                     {
