@@ -1047,7 +1047,7 @@ namespace Evritra.SimpleTap.AddonInfo
                     try
                     {
                         // do these cultures match exactly
-                        if (String.Compare(culture1.Name.ToString(), culture2.Name.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
+                        if (String.Compare(culture1.Name, culture2.Name, StringComparison.OrdinalIgnoreCase) == 0)
                             isMatch = true;
                     }
                     catch (Exception ex)

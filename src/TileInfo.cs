@@ -321,10 +321,9 @@ namespace Evritra.SimpleTap.AddonInfo
         /// <returns>the maximum number of tiles that can be displayed on the screen</returns>
         public static int GetMaxTileCount()
         {
-            int maxCount = maxTileCount;
-            // The screen grid always overrides the initial value; the constant acts only as an
-            // upper limit. For example, 13×7 = 91 at 1920×1080 reaches the limit exactly.
-            maxCount = MaxTilesPerColumn * MaxTilesPerRow;
+            // The constant acts only as an upper limit on the screen grid. For example, 13×7 = 91
+            // at 1920×1080 reaches the limit exactly.
+            int maxCount = MaxTilesPerColumn * MaxTilesPerRow;
             return Math.Min(maxCount, maxTileCount);
         }
 

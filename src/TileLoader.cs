@@ -68,8 +68,7 @@ namespace Evritra.SimpleTap.AddonInfo
         /// </summary>
         static public TileInfo BuildTileInfoFromFileName(String strFile, SpecialLauncherTile specialType, int iWorkspace, Image imgTile, String strDescription, String strAltImage, String strBackgroundColor)
         {
-            TileInfo tile = null;
-            tile = BuildTileInfoFromFileName(strFile, specialType, iWorkspace);
+            TileInfo tile = BuildTileInfoFromFileName(strFile, specialType, iWorkspace);
             if (tile != null)
             {
                 tile.Image                   = imgTile;
