@@ -49,7 +49,7 @@ namespace Evritra.SimpleTap.AddonInfo
                 // look in C:\program file\evritra\xml dir for xml files 
                 LoadEvritraFolderThemes();
 
-                // at this point, _ThemeList may contain themes from multiple sources
+                // at this point, m_ThemeList may contain themes from multiple sources
                 if (m_ThemeList != null)
                 {
                     // LoadThemes adds to the same list on every call without clearing it, so
@@ -94,7 +94,7 @@ namespace Evritra.SimpleTap.AddonInfo
         } // end of method
 
         /// <summary>
-        /// Adds a SimpleTapXmlPackage from the given file to _ThemeList
+        /// Adds a SimpleTapXmlPackage from the given file to m_ThemeList
         /// 
         /// Handles null inputs
         /// </summary>
@@ -205,5 +205,5 @@ namespace Evritra.SimpleTap.AddonInfo
 
 
 
-    } // end of _ThemeLoader class
+    } // end of ThemeLoader class
 }
