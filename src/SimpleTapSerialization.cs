@@ -57,12 +57,12 @@ namespace Evritra.SimpleTap.AddonInfo
             set { m_bcriticaltoggle = value; }
         }
 
-        private bool m_blenovo;
+        private bool m_bevritra;
         [System.ComponentModel.DefaultValue(false)]
         public bool evritra
         {
-            get { return m_blenovo; }
-            set { m_blenovo = value; }
+            get { return m_bevritra; }
+            set { m_bevritra = value; }
         }
         /// <summary>
         /// Show starts as true to match its DefaultValue, so an element left out reads back as
